@@ -1,0 +1,129 @@
+using Microsoft.VisualC;
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Each call forwards the stored native handle and returns the native result unchanged; the pointer
+/// getters read this object's fields instead.
+/// </summary>
+public class NativeBuffer : IDisposable
+{
+	private unsafe NativeHandle* handle;
+
+	private unsafe sbyte* data;
+
+	private int dataLength;
+
+	private unsafe sbyte* aux;
+
+	private int auxLength;
+
+	private void Release()
+	{
+	}
+
+	public unsafe int Lookup(int index)
+	{
+		int result = Module1.a(this.handle, index);
+		return result;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public unsafe bool TryCopyIn(IntPtr buffer, int length)
+	{
+		bool success;
+		// buffer and length go to the native call with no check here.
+		int status = Module1.SetPrimary(this.handle, (sbyte*)buffer.ToPointer(), length);
+		int flag;
+		// Any non-negative status counts as success, zero included; only a negative status gives
+		// false.
+		if (status >= 0)
+		{
+			flag = 1;
+		}
+		else
+		{
+			flag = 0;
+		}
+		success = (flag != 0);
+		return success;
+	}
+
+	public unsafe int GetCount()
+	{
+		int count = Module1.GetReadLength(this.handle);
+		return count;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public unsafe bool TryCopyOut(IntPtr buffer, int length)
+	{
+		bool success;
+		int status = Module1.SetSecondary(this.handle, (sbyte*)buffer.ToPointer(), length);
+		int flag;
+		if (status >= 0)
+		{
+			flag = 1;
+		}
+		else
+		{
+			flag = 0;
+		}
+		success = (flag != 0);
+		return success;
+	}
+
+	public unsafe int GetCapacity()
+	{
+		int capacity = Module1.GetWriteLength(this.handle);
+		return capacity;
+	}
+
+	public unsafe IntPtr DataPointer()
+	{
+		IntPtr result;
+		// A null field yields IntPtr.Zero.
+		IntPtr pointer = new IntPtr((void*)this.data);
+		result = pointer;
+		return result;
+	}
+
+	public int DataLength()
+	{
+		int length = this.dataLength;
+		return length;
+	}
+
+	public unsafe IntPtr AuxPointer()
+	{
+		IntPtr result;
+		IntPtr pointer = new IntPtr((void*)this.aux);
+		result = pointer;
+		return result;
+	}
+
+	public int AuxLength()
+	{
+		int length = this.auxLength;
+		return length;
+	}
+
+	/// <summary>
+	/// Release runs only when disposing is true; a call with false does nothing.
+	/// </summary>
+	protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			this.Release();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose2(true);
+		GC.SuppressFinalize(this);
+	}
+}

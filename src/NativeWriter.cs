@@ -1,0 +1,97 @@
+using Microsoft.VisualC;
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Write, Close and the engine getters forward to the native engine, while DataPointer and
+/// AuxPointer read this object's own fields.
+/// </summary>
+public class NativeWriter : IDisposable
+{
+	private unsafe Engine* engine;
+
+	private unsafe sbyte* data;
+
+	private int dataLength;
+
+	private unsafe sbyte* aux;
+
+	private int auxLength;
+
+	private void Release()
+	{
+	}
+
+	public unsafe void Close()
+	{
+		Module1.ResetBuffers(this.engine);
+	}
+
+	public unsafe void Write(IntPtr buffer, int length)
+	{
+		// buffer and length go to the native call with no check here.
+		Module1.WriteBuffer(this.engine, (byte*)buffer.ToPointer(), length);
+	}
+
+	public unsafe IntPtr GetBufferAddress()
+	{
+		IntPtr result;
+		byte* address = Module1.GetDataPointer(this.engine);
+		// A null native address yields IntPtr.Zero.
+		IntPtr pointer = new IntPtr((void*)address);
+		result = pointer;
+		return result;
+	}
+
+	public unsafe int GetWrittenCount()
+	{
+		int count = Module1.GetDataLength(this.engine);
+		return count;
+	}
+
+	public unsafe IntPtr DataPointer()
+	{
+		IntPtr result;
+		IntPtr pointer = new IntPtr((void*)this.data);
+		result = pointer;
+		return result;
+	}
+
+	public int DataLength()
+	{
+		int length = this.dataLength;
+		return length;
+	}
+
+	public unsafe IntPtr AuxPointer()
+	{
+		IntPtr result;
+		IntPtr pointer = new IntPtr((void*)this.aux);
+		result = pointer;
+		return result;
+	}
+
+	public int AuxLength()
+	{
+		int length = this.auxLength;
+		return length;
+	}
+
+	/// <summary>
+	/// Release runs only when disposing is true.
+	/// </summary>
+	protected virtual void Dispose3([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			this.Release();
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Dispose3(true);
+		GC.SuppressFinalize(this);
+	}
+}
