@@ -20,8 +20,23 @@ public class NativeBuffer : IDisposable
 
 	private int auxLength;
 
-	private void Release()
+	/// <summary>
+	/// Allocates a zeroed NativeHandle and keeps the caller's data and aux blocks, not copied.
+	/// </summary>
+	public unsafe NativeBuffer(IntPtr data, int dataLength, IntPtr aux, int auxLength)
 	{
+		this.handle = (NativeHandle*)Marshal.AllocHGlobal(sizeof(NativeHandle)).ToPointer();
+		*this.handle = default(NativeHandle);
+		this.data = (sbyte*)data.ToPointer();
+		this.dataLength = dataLength;
+		this.aux = (sbyte*)aux.ToPointer();
+		this.auxLength = auxLength;
+	}
+
+	private unsafe void Release()
+	{
+		Marshal.FreeHGlobal(new IntPtr(this.handle->primary));
+		Marshal.FreeHGlobal(new IntPtr(this.handle));
 	}
 
 	public unsafe int Lookup(int index)

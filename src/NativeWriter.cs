@@ -19,8 +19,23 @@ public class NativeWriter : IDisposable
 
 	private int auxLength;
 
-	private void Release()
+	/// <summary>
+	/// Allocates a zeroed Engine and keeps the caller's data and aux blocks, not copied.
+	/// </summary>
+	public unsafe NativeWriter(IntPtr data, int dataLength, IntPtr aux, int auxLength)
 	{
+		this.engine = (Engine*)Marshal.AllocHGlobal(sizeof(Engine)).ToPointer();
+		*this.engine = default(Engine);
+		this.data = (sbyte*)data.ToPointer();
+		this.dataLength = dataLength;
+		this.aux = (sbyte*)aux.ToPointer();
+		this.auxLength = auxLength;
+	}
+
+	private unsafe void Release()
+	{
+		Module1.ResetBuffers(this.engine);
+		Marshal.FreeHGlobal(new IntPtr(this.engine));
 	}
 
 	public unsafe void Close()
