@@ -41,7 +41,7 @@ public class NativeBuffer : IDisposable
 
 	public unsafe int Lookup(int index)
 	{
-		int result = Module1.a(this.handle, index);
+		int result = NativeMethods.a(this.handle, index);
 		return result;
 	}
 
@@ -50,7 +50,7 @@ public class NativeBuffer : IDisposable
 	{
 		bool success;
 		// buffer and length go to the native call with no check here.
-		int status = Module1.SetPrimary(this.handle, (sbyte*)buffer.ToPointer(), length);
+		int status = NativeMethods.SetPrimary(this.handle, (sbyte*)buffer.ToPointer(), length);
 		int flag;
 		// Any non-negative status counts as success, zero included; only a negative status gives
 		// false.
@@ -68,7 +68,7 @@ public class NativeBuffer : IDisposable
 
 	public unsafe int GetCount()
 	{
-		int count = Module1.GetReadLength(this.handle);
+		int count = NativeMethods.GetReadLength(this.handle);
 		return count;
 	}
 
@@ -76,7 +76,7 @@ public class NativeBuffer : IDisposable
 	public unsafe bool TryCopyOut(IntPtr buffer, int length)
 	{
 		bool success;
-		int status = Module1.SetSecondary(this.handle, (sbyte*)buffer.ToPointer(), length);
+		int status = NativeMethods.SetSecondary(this.handle, (sbyte*)buffer.ToPointer(), length);
 		int flag;
 		if (status >= 0)
 		{
@@ -92,7 +92,7 @@ public class NativeBuffer : IDisposable
 
 	public unsafe int GetCapacity()
 	{
-		int capacity = Module1.GetWriteLength(this.handle);
+		int capacity = NativeMethods.GetWriteLength(this.handle);
 		return capacity;
 	}
 

@@ -34,25 +34,25 @@ public class NativeWriter : IDisposable
 
 	private unsafe void Release()
 	{
-		Module1.ResetBuffers(this.engine);
+		NativeMethods.ResetBuffers(this.engine);
 		Marshal.FreeHGlobal(new IntPtr(this.engine));
 	}
 
 	public unsafe void Close()
 	{
-		Module1.ResetBuffers(this.engine);
+		NativeMethods.ResetBuffers(this.engine);
 	}
 
 	public unsafe void Write(IntPtr buffer, int length)
 	{
 		// buffer and length go to the native call with no check here.
-		Module1.WriteBuffer(this.engine, (byte*)buffer.ToPointer(), length);
+		NativeMethods.WriteBuffer(this.engine, (byte*)buffer.ToPointer(), length);
 	}
 
 	public unsafe IntPtr GetBufferAddress()
 	{
 		IntPtr result;
-		byte* address = Module1.GetDataPointer(this.engine);
+		byte* address = NativeMethods.GetDataPointer(this.engine);
 		// A null native address yields IntPtr.Zero.
 		IntPtr pointer = new IntPtr((void*)address);
 		result = pointer;
@@ -61,7 +61,7 @@ public class NativeWriter : IDisposable
 
 	public unsafe int GetWrittenCount()
 	{
-		int count = Module1.GetDataLength(this.engine);
+		int count = NativeMethods.GetDataLength(this.engine);
 		return count;
 	}
 

@@ -27,7 +27,7 @@ internal struct NativeHandle
 /// The native half, over Marshal.AllocHGlobal/FreeHGlobal memory. SetPrimary and SetSecondary return
 /// the count copied, or -1 for a null buffer or a negative length; a returns -1 outside the copy.
 /// </summary>
-internal static class Module1
+internal static class NativeMethods
 {
 	public unsafe static void WriteBuffer(Engine* engine, byte* buffer, int length)
 	{
