@@ -100,8 +100,7 @@ public class NativeBuffer : IDisposable
 	{
 		IntPtr result;
 		// A null field yields IntPtr.Zero.
-		IntPtr pointer = new IntPtr((void*)this.data);
-		result = pointer;
+		result = new IntPtr(this.data);
 		return result;
 	}
 
@@ -114,8 +113,7 @@ public class NativeBuffer : IDisposable
 	public unsafe IntPtr AuxPointer()
 	{
 		IntPtr result;
-		IntPtr pointer = new IntPtr((void*)this.aux);
-		result = pointer;
+		result = new IntPtr(this.aux);
 		return result;
 	}
 

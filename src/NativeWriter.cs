@@ -54,8 +54,7 @@ public class NativeWriter : IDisposable
 		IntPtr result;
 		byte* address = NativeMethods.GetDataPointer(this.engine);
 		// A null native address yields IntPtr.Zero.
-		IntPtr pointer = new IntPtr((void*)address);
-		result = pointer;
+		result = new IntPtr(address);
 		return result;
 	}
 
@@ -68,8 +67,7 @@ public class NativeWriter : IDisposable
 	public unsafe IntPtr DataPointer()
 	{
 		IntPtr result;
-		IntPtr pointer = new IntPtr((void*)this.data);
-		result = pointer;
+		result = new IntPtr(this.data);
 		return result;
 	}
 
@@ -82,8 +80,7 @@ public class NativeWriter : IDisposable
 	public unsafe IntPtr AuxPointer()
 	{
 		IntPtr result;
-		IntPtr pointer = new IntPtr((void*)this.aux);
-		result = pointer;
+		result = new IntPtr(this.aux);
 		return result;
 	}
 
