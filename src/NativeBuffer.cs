@@ -41,7 +41,7 @@ public class NativeBuffer : IDisposable
 
 	public unsafe int Lookup(int index)
 	{
-		int result = NativeMethods.a(this.handle, index);
+		int result = NativeMethods.GetByte(this.handle, index);
 		return result;
 	}
 

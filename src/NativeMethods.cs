@@ -25,7 +25,7 @@ internal struct NativeHandle
 
 /// <summary>
 /// The native half, over Marshal.AllocHGlobal/FreeHGlobal memory. SetPrimary and SetSecondary return
-/// the count copied, or -1 for a null buffer or a negative length; a returns -1 outside the copy.
+/// the count copied, or -1 for a null buffer or a negative length; GetByte returns -1 outside the copy.
 /// </summary>
 internal static class NativeMethods
 {
@@ -58,7 +58,7 @@ internal static class NativeMethods
 		return length;
 	}
 
-	public unsafe static int a(NativeHandle* handle, int index)
+	public unsafe static int GetByte(NativeHandle* handle, int index)
 	{
 		int result = (index >= 0 && index < handle->readLength) ? (byte)handle->primary[index] : -1;
 		return result;
