@@ -126,7 +126,7 @@ public class NativeBuffer : IDisposable
 	/// <summary>
 	/// Release runs only when disposing is true; a call with false does nothing.
 	/// </summary>
-	protected virtual void Dispose2([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
 		if (disposing)
 		{
@@ -136,7 +136,7 @@ public class NativeBuffer : IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose2(true);
+		this.Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }

@@ -93,7 +93,7 @@ public class NativeWriter : IDisposable
 	/// <summary>
 	/// Release runs only when disposing is true.
 	/// </summary>
-	protected virtual void Dispose3([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{
 		if (disposing)
 		{
@@ -103,7 +103,7 @@ public class NativeWriter : IDisposable
 
 	public void Dispose()
 	{
-		this.Dispose3(true);
+		this.Dispose(true);
 		GC.SuppressFinalize(this);
 	}
 }
